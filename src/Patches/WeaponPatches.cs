@@ -86,3 +86,38 @@ internal static class ItemGunPatches
         }
     }
 }
+
+/// <summary>
+/// Builds and registers the guns once the game's item dictionary is filled.
+/// </summary>
+[HarmonyPatch(typeof(StatsManager))]
+internal static class StatsManagerPatches
+{
+    [HarmonyPatch(nameof(StatsManager.Start))]
+    [HarmonyPostfix]
+    private static void StartPostfix(StatsManager __instance)
+    {
+        WeaponPrefabFactory.TryRegisterAll(__instance);
+    }
+}
+
+/// <summary>
+/// Registration runs after this StatsManager took REPOLib's items, so the registered guns are
+/// added here, skipped like the shop skips any item whose maxAmountInShop is 0 or less.
+/// </summary>
+[HarmonyPatch(typeof(ShopManager))]
+internal static class ShopManagerPatches
+{
+    [HarmonyPatch(nameof(ShopManager.GetAllItemsFromStatsManager))]
+    [HarmonyPostfix]
+    private static void GetAllItemsFromStatsManagerPostfix(ShopManager __instance)
+    {
+        foreach (var item in WeaponPrefabFactory.RegisteredItems)
+        {
+            if (item != null && item.maxAmountInShop > 0 && !__instance.potentialItems.Contains(item))
+            {
+                __instance.potentialItems.Add(item);
+            }
+        }
+    }
+}

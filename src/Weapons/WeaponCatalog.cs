@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using BlackridgeArmory.Assets;
 using UnityEngine;
 
 namespace BlackridgeArmory.Weapons

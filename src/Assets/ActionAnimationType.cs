@@ -1,0 +1,8 @@
+namespace BlackridgeArmory.Assets;
+
+internal enum ActionAnimationType
+{
+    ReciprocatingSlide,
+    PumpForend,
+    BoltCycle
+}

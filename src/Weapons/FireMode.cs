@@ -1,0 +1,10 @@
+namespace BlackridgeArmory.Weapons;
+
+internal enum FireMode
+{
+    SemiAuto,
+    FullAuto,
+    ThreeRoundBurst,
+    PumpAction,
+    BoltAction
+}
