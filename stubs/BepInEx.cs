@@ -69,10 +69,9 @@ namespace BepInEx.Configuration
 {
     public sealed class ConfigEntry<T>
     {
-        internal ConfigEntry(T value, string description) { Value = value; Description = description; }
+        internal ConfigEntry(T value) { Value = value; }
 
         public T Value { get; set; }
-        internal string Description { get; }
     }
 
     /// <summary>An INI-style file: [Section] headers, "## description" comments and "Key = value"
@@ -115,7 +114,7 @@ namespace BepInEx.Configuration
                 }
             }
 
-            var entry = new ConfigEntry<T>(value, description);
+            var entry = new ConfigEntry<T>(value);
             _bound.Add((section, key, () => Convert.ToString(entry.Value, CultureInfo.InvariantCulture)!, description));
             Save();
             return entry;

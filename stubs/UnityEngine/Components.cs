@@ -15,8 +15,6 @@ namespace UnityEngine
         public Vector3[] normals = Array.Empty<Vector3>();
         public Bounds bounds;
 
-        public int subMeshCount => _triangles.Count;
-
         public void SetTriangles(int[] triangles, int submesh)
         {
             while (_triangles.Count <= submesh) _triangles.Add(Array.Empty<int>());
