@@ -79,7 +79,7 @@ public sealed class PlayTests
         try
         {
             Host.Wait(4f);
-            var action = Host.Spawn(name)!.GetComponentsInChildren<Transform>(true).Single(t => t.name == "ActionMesh");
+            var action = Host.Spawn(name)!.gameObject.GetComponentsInChildren<Transform>(true).Single(t => t.name == "ActionMesh");
             var rest = action.localPosition;
             var moved = false;
             GameFixture.TakeOutput();

@@ -52,7 +52,7 @@ public sealed class RegistrationTests
         Assert.NotNull(gun.GetComponent<TacticalFireController>());
         Assert.NotNull(gun.GetComponent<TacticalVisualEffects>());
         Assert.True(gun.GetComponent<SwayStabilizer>().IsBlackridgeWeapon);
-        var collider = Assert.Single(gun.GetComponentsInChildren<BoxCollider>(true));
+        var collider = Assert.Single(gun.gameObject.GetComponentsInChildren<BoxCollider>(true));
         Assert.Equal("WeaponCollider", collider.name);
         Assert.Equal(new[] { collider.transform }, gun.GetComponent<PhysGrabObject>().colliders);
         Assert.Equal(55, gun.bulletPrefab.GetComponent<ItemGunBullet>().hurtCollider.enemyDamage);
@@ -66,7 +66,7 @@ public sealed class RegistrationTests
     public void WeaponIsBuiltFromTheShippedAssets()
     {
         var gun = Host.Spawn("SPAS-12")!;
-        var meshes = gun.GetComponentsInChildren<MeshFilter>(true).ToDictionary(filter => filter.name);
+        var meshes = gun.gameObject.GetComponentsInChildren<MeshFilter>(true).ToDictionary(filter => filter.name);
         Assert.Equal(24, meshes["BodyMesh"].sharedMesh.vertices.Length);
         Assert.Equal("spas12_action", meshes["ActionMesh"].sharedMesh.name);
         var material = meshes["BodyMesh"].GetComponent<MeshRenderer>().sharedMaterial;
