@@ -81,7 +81,7 @@ namespace BlackridgeArmory.Weapons
             // when normalizing the direction.
             if (sweep > 0.0001f)
             {
-                int layers = (int)SemiFunc.LayerMaskGetVisionObstruct();
+                int layers = SemiFunc.LayerMaskGetVisionObstruct();
                 // The ray reaches 0.015 past this frame's step, so a casing touching a surface
                 // still registers the hit.
                 if (Physics.Raycast(transform.position, displacement / sweep, out RaycastHit hit, sweep + 0.015f, layers, QueryTriggerInteraction.Ignore))

@@ -369,7 +369,7 @@ internal static class WeaponPrefabFactory
         }
 
         // On failure only the clone is destroyed. The item is not added to RegisteredItems.
-        var registeredItem = global::REPOLib.Modules.Items.RegisterItem(itemAttributes);
+        var registeredItem = Items.RegisterItem(itemAttributes);
         if (registeredItem == null)
         {
             Plugin.Log.LogError($"REPOLib.Modules.Items.RegisterItem returned null for '{definition.DisplayName}'.");

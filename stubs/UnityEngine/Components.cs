@@ -119,7 +119,7 @@ namespace UnityEngine
     {
         public int value;
 
-        public static explicit operator int(LayerMask mask) => mask.value;
+        public static implicit operator int(LayerMask mask) => mask.value;
     }
 
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
