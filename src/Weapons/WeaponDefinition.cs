@@ -25,7 +25,7 @@ internal sealed class WeaponDefinition
     /// The only file name that may be null. The factory passes an empty string on to the visual
     /// effects instead.
     /// </summary>
-    public string ActionSfxFile { get; set; }
+    public string? ActionSfxFile { get; set; }
     public ActionAnimationType ActionAnimation { get; set; }
 
     public SemiFunc.itemVolume ShopVolume { get; set; }
