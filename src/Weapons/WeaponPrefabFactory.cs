@@ -129,7 +129,7 @@ internal static class WeaponPrefabFactory
         // Donor muzzle rotation relative to the clone root. The visual root takes this rotation
         // and the muzzle is reset to identity under it, so the new model fires in the donor's
         // direction.
-        var oldWorldRotation = itemGun.gunMuzzle != null
+        var donorMuzzleRotation = itemGun.gunMuzzle != null
             ? Quaternion.Inverse(clone.transform.rotation) * itemGun.gunMuzzle.rotation
             : Quaternion.identity;
 
@@ -144,26 +144,26 @@ internal static class WeaponPrefabFactory
         HideLegacyVisuals(clone, itemBattery);
         ClearLegacyNonTriggerColliders(clone);
 
-        var allTacticalVisuals = new GameObject("BlackridgeVisualRoot");
-        allTacticalVisuals.transform.SetParent(clone.transform, false);
+        var visualRoot = new GameObject("BlackridgeVisualRoot");
+        visualRoot.transform.SetParent(clone.transform, false);
         // For example, a pivot offset of (0, 0.02, 0) at scale 2 adds (0, 0.04, 0), rotated by the
         // donor muzzle rotation, to the donor visual centre.
-        allTacticalVisuals.transform.localPosition = visualCenter +
-            (oldWorldRotation * (definition.VisualPivotOffset * definition.VisualScale));
-        allTacticalVisuals.transform.localRotation = oldWorldRotation;
-        allTacticalVisuals.transform.localScale = Vector3.one * definition.VisualScale;
-        allTacticalVisuals.layer = visualLayer;
+        visualRoot.transform.localPosition = visualCenter +
+            (donorMuzzleRotation * (definition.VisualPivotOffset * definition.VisualScale));
+        visualRoot.transform.localRotation = donorMuzzleRotation;
+        visualRoot.transform.localScale = Vector3.one * definition.VisualScale;
+        visualRoot.layer = visualLayer;
 
         var bodyMesh = MeshLoader.Load(definition.BodyMeshFile);
         var bodyGo = new GameObject("BodyMesh");
-        bodyGo.transform.SetParent(allTacticalVisuals.transform, false);
+        bodyGo.transform.SetParent(visualRoot.transform, false);
         bodyGo.layer = visualLayer;
         bodyGo.AddComponent<MeshFilter>().sharedMesh = bodyMesh.Mesh;
         bodyGo.AddComponent<MeshRenderer>().sharedMaterials = MaterialLibrary.ResolveMaterials(bodyMesh.MaterialIds);
 
         var actionMesh = MeshLoader.Load(definition.ActionMeshFile);
         var actionGo = new GameObject("ActionMesh");
-        actionGo.transform.SetParent(allTacticalVisuals.transform, false);
+        actionGo.transform.SetParent(visualRoot.transform, false);
         actionGo.layer = visualLayer;
         actionGo.AddComponent<MeshFilter>().sharedMesh = actionMesh.Mesh;
         actionGo.AddComponent<MeshRenderer>().sharedMaterials = MaterialLibrary.ResolveMaterials(actionMesh.MaterialIds);
@@ -174,13 +174,13 @@ internal static class WeaponPrefabFactory
             itemGun.gunMuzzle = muzzle.transform;
         }
 
-        itemGun.gunMuzzle.SetParent(allTacticalVisuals.transform, false);
+        itemGun.gunMuzzle.SetParent(visualRoot.transform, false);
         itemGun.gunMuzzle.localPosition = definition.MuzzleLocalPos;
         itemGun.gunMuzzle.localRotation = Quaternion.identity;
         itemGun.gunMuzzle.localScale = Vector3.one;
 
         var ejectionPort = new GameObject("EjectionPort");
-        ejectionPort.transform.SetParent(allTacticalVisuals.transform, false);
+        ejectionPort.transform.SetParent(visualRoot.transform, false);
         ejectionPort.transform.localPosition = definition.EjectionLocalPos;
         ejectionPort.transform.localRotation = Quaternion.identity;
 
@@ -188,7 +188,7 @@ internal static class WeaponPrefabFactory
         // through world space into clone-root coordinates.
         if (itemBattery != null && itemBattery.batteryTransform != null)
         {
-            var batteryWorldPosition = allTacticalVisuals.transform.TransformPoint(definition.BatteryLocalPos);
+            var batteryWorldPosition = visualRoot.transform.TransformPoint(definition.BatteryLocalPos);
             itemBattery.batteryTransform.localPosition = clone.transform.InverseTransformPoint(batteryWorldPosition);
         }
 
@@ -197,12 +197,12 @@ internal static class WeaponPrefabFactory
         var boxBounds = bodyMesh.Mesh.bounds;
         boxBounds.Encapsulate(actionMesh.Mesh.bounds);
 
-        var fireControlCollider = new GameObject("WeaponCollider");
-        fireControlCollider.transform.SetParent(allTacticalVisuals.transform, false);
-        fireControlCollider.layer = visualLayer;
-        fireControlCollider.tag = visualTag;
+        var colliderGo = new GameObject("WeaponCollider");
+        colliderGo.transform.SetParent(visualRoot.transform, false);
+        colliderGo.layer = visualLayer;
+        colliderGo.tag = visualTag;
 
-        var boxCollider = fireControlCollider.AddComponent<BoxCollider>();
+        var boxCollider = colliderGo.AddComponent<BoxCollider>();
         boxCollider.center = boxBounds.center;
         // Per-axis minimums in unscaled units keep thin meshes grabbable. For example, a body 0.03
         // wide gets a 0.055-wide box. The grab sizes further down use the unclamped bounds.
@@ -215,23 +215,23 @@ internal static class WeaponPrefabFactory
             boxCollider.sharedMaterial = physicsMaterial;
         }
 
-        var physBoxCollider = fireControlCollider.AddComponent<PhysGrabObjectBoxCollider>();
+        var physBoxCollider = colliderGo.AddComponent<PhysGrabObjectBoxCollider>();
         physBoxCollider.drawGizmos = false;
         // The donor's unequip colliders were kept by ClearLegacyNonTriggerColliders, so this box
         // is marked as the normal grab collider.
         physBoxCollider.unEquipCollider = false;
 
-        var physCollider = fireControlCollider.AddComponent<PhysGrabObjectCollider>();
+        var physCollider = colliderGo.AddComponent<PhysGrabObjectCollider>();
         physCollider.physGrabObject = physGrabObject;
         physCollider.colliderID = 0;
         // Replaces the whole list, because the donor's solid colliders were destroyed. The new box
         // is the only entry, matching colliderID 0.
-        physGrabObject.colliders = new List<Transform> { fireControlCollider.transform };
+        physGrabObject.colliders = new List<Transform> { colliderGo.transform };
 
         var impactDetector = clone.GetComponent<PhysGrabObjectImpactDetector>();
         if (impactDetector != null)
         {
-            impactDetector.colliderTransforms = new List<Transform> { fireControlCollider.transform };
+            impactDetector.colliderTransforms = new List<Transform> { colliderGo.transform };
         }
 
         physGrabObject.massOriginal = definition.Mass;
@@ -651,21 +651,21 @@ internal static class WeaponPrefabFactory
                 continue;
             }
 
-            var unequipCollider = collider.GetComponent<PhysGrabObjectBoxCollider>();
-            if (unequipCollider != null && unequipCollider.unEquipCollider)
+            var physBoxCollider = collider.GetComponent<PhysGrabObjectBoxCollider>();
+            if (physBoxCollider != null && physBoxCollider.unEquipCollider)
             {
                 continue;
             }
 
-            var pgCollider = collider.GetComponent<PhysGrabObjectCollider>();
-            if (pgCollider != null)
+            var physCollider = collider.GetComponent<PhysGrabObjectCollider>();
+            if (physCollider != null)
             {
-                UnityEngine.Object.DestroyImmediate(pgCollider);
+                UnityEngine.Object.DestroyImmediate(physCollider);
             }
 
-            if (unequipCollider != null)
+            if (physBoxCollider != null)
             {
-                UnityEngine.Object.DestroyImmediate(unequipCollider);
+                UnityEngine.Object.DestroyImmediate(physBoxCollider);
             }
 
             UnityEngine.Object.DestroyImmediate(collider);
