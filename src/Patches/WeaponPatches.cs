@@ -60,8 +60,7 @@ internal static class ItemGunPatches
             return;
         }
 
-        var fireController = __instance.GetComponent<TacticalFireController>();
-        fireController?.NotifyMasterShotFired();
+        __instance.GetComponent<TacticalFireController>()?.NotifyMasterShotFired();
     }
 
     [HarmonyPatch(nameof(ItemGun.MuzzleFlash))]

@@ -116,8 +116,7 @@ namespace BlackridgeArmory.Weapons
             // the Idle or Ready state.
             if (_itemGun!.stateCurrent == ItemGun.State.Idle || _itemGun.stateCurrent == ItemGun.State.Ready)
             {
-                int avatar = SemiFunc.PhotonViewIDPlayerAvatarLocal();
-                _itemToggle.ToggleItem(!_itemToggle.toggleState, avatar);
+                _itemToggle.ToggleItem(!_itemToggle.toggleState, SemiFunc.PhotonViewIDPlayerAvatarLocal());
                 _nextAutoToggleTime = Time.time + Mathf.Max(0.06f, AutoFireInterval);
             }
         }

@@ -288,17 +288,14 @@ namespace BlackridgeArmory.Weapons
                 casing.transform.rotation = EjectionPortTransform.rotation * Quaternion.Euler(0f, 90f, 0f);
                 casing.transform.localScale = Vector3.one * CasingScale;
 
-                var mf = casing.AddComponent<MeshFilter>();
-                mf.sharedMesh = mesh.Mesh;
-                var mr = casing.AddComponent<MeshRenderer>();
-                mr.sharedMaterials = MaterialLibrary.ResolveMaterials(mesh.MaterialIds);
+                casing.AddComponent<MeshFilter>().sharedMesh = mesh.Mesh;
+                casing.AddComponent<MeshRenderer>().sharedMaterials = MaterialLibrary.ResolveMaterials(mesh.MaterialIds);
 
                 // Thrown to the port's right, upward and slightly back, at roughly 2.0–3.2 m/s in
                 // total.
                 Vector3 lateral = EjectionPortTransform.right * Random.Range(1.6f, 2.5f);
                 Vector3 up = EjectionPortTransform.up * Random.Range(1.1f, 1.85f);
                 Vector3 back = -EjectionPortTransform.forward * Random.Range(0.25f, 0.75f);
-                Vector3 vel = lateral + up + back;
 
                 // Spin is in degrees per second, as Transform.Rotate expects.
                 Vector3 spin = new Vector3(
@@ -308,7 +305,7 @@ namespace BlackridgeArmory.Weapons
 
                 var behaviour = casing.AddComponent<ShellCasingBehaviour>();
                 // Raw volume is passed on. The casing itself scales it by 0.35 for the clink.
-                behaviour.Launch(vel, spin, _clinkClip, ArmoryConfig.WeaponAudioVolume.Value);
+                behaviour.Launch(lateral + up + back, spin, _clinkClip, ArmoryConfig.WeaponAudioVolume.Value);
             }
             catch (System.Exception ex)
             {
