@@ -95,7 +95,7 @@ internal static class WeaponPrefabFactory
             }
         }
 
-        // The total includes disabled and failed weapons, e.g. "4/6".
+        // The total includes disabled and failed weapons, e.g. "4/5".
         Plugin.Log.LogInfo($"Blackridge Armory registered {registeredCount}/{WeaponCatalog.All.Count} tactical firearms.");
     }
 
