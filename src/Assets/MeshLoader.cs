@@ -58,6 +58,7 @@ internal static class MeshLoader
 
         var mesh = new Mesh { name = Path.GetFileNameWithoutExtension(file), vertices = vertices, normals = normals };
         var materialIds = new string[reader.ReadInt32()];
+        mesh.subMeshCount = materialIds.Length;
         for (var submesh = 0; submesh < materialIds.Length; submesh++)
         {
             materialIds[submesh] = reader.ReadString();

@@ -14,9 +14,11 @@ namespace UnityEngine
         public Vector3[] vertices = Array.Empty<Vector3>();
         public Vector3[] normals = Array.Empty<Vector3>();
         public Bounds bounds;
+        public int subMeshCount = 1;
 
         public void SetTriangles(int[] triangles, int submesh)
         {
+            if (submesh >= subMeshCount) throw new IndexOutOfRangeException("Submesh index is out of bounds.");
             while (_triangles.Count <= submesh) _triangles.Add(Array.Empty<int>());
             _triangles[submesh] = triangles;
         }
