@@ -16,11 +16,10 @@ public static class SemiFunc
     /// <summary>Keys the host holds down.</summary>
     public static readonly HashSet<InputKey> HeldKeys = new();
     public static bool IsMaster = true;
-    public static int LocalAvatarId = 1;
 
     public static bool InputHold(InputKey key) => HeldKeys.Contains(key);
     public static bool IsMasterClientOrSingleplayer() => IsMaster;
-    public static int PhotonViewIDPlayerAvatarLocal() => LocalAvatarId;
+    public static int PhotonViewIDPlayerAvatarLocal() => 1;
     public static LayerMask LayerMaskGetVisionObstruct() => new() { value = 1 };
 }
 

@@ -77,13 +77,11 @@ namespace UnityEngine
 
     public sealed class AudioClip : Object
     {
-        public int samples;
         public int channels;
-        public int frequency;
         internal float[] data = Array.Empty<float>();
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new() { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
+            new() { name = name, channels = channels, data = new float[lengthSamples * channels] };
 
         public bool SetData(float[] data, int offsetSamples)
         {
